@@ -79,12 +79,16 @@ namespace Octopus.Tentacle.Services
             host.Description.Behaviors.Find<ServiceThrottlingBehavior>().MaxConcurrentCalls = 1000;
 
             // Failed message authentication and authorization are written to the Application event
-            // log, and an audit failure does not fail the call.
+            // log, and an audit failure does not fail the call. Mono has no event log and its audit
+            // behavior throws when the host opens, so it is left out there.
+            if (Type.GetType("Mono.Runtime") == null)
+            {
             host.Description.Behaviors.Add(new ServiceSecurityAuditBehavior());
             host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().AuditLogLocation = AuditLogLocation.Application;
             host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().MessageAuthenticationAuditLevel = AuditLevel.Failure;
             host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().ServiceAuthorizationAuditLevel = AuditLevel.Failure;
             host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().SuppressAuditFailure = true;
+            }
 
             host.Credentials.ServiceCertificate.Certificate = tentacleConfiguration.TentacleCertificate;
             // Client certificates are judged by the custom validator against the trusted
@@ -92,6 +96,9 @@ namespace Octopus.Tentacle.Services
             host.Credentials.ClientCertificate.Authentication.CertificateValidationMode = System.ServiceModel.Security.X509CertificateValidationMode.Custom;
             host.Credentials.ClientCertificate.Authentication.CustomCertificateValidator = new CertificateValidator(tentacleConfiguration.TrustedOctopusThumbprints, CertificateValidationDirection.ClientShouldValidateServer, this.log);
             host.Credentials.ClientCertificate.Authentication.RevocationMode = X509RevocationMode.NoCheck;
+            // Mono keeps the credentials outside the behaviors, where the channel cannot find them.
+            if (host.Description.Behaviors.Find<ServiceCredentials>() == null)
+                host.Description.Behaviors.Add(host.Credentials);
 
             // A host is tracked for Stop only once Open has succeeded.
             host.Open();

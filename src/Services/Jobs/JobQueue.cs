@@ -70,8 +70,8 @@ namespace Octopus.Tentacle.Services.Jobs
                         log.Error("Could not find a job executor for job type: " + jobType.FullName);
                         next.ErrorMessage = "This job type is not supported.";
                         next.ChangeState(JobQueueState.Errored);
-                        // This return ends the worker loop itself, so no later job is ever run.
-                        return;
+                        // Only this job fails; the worker goes on with the next job.
+                        continue;
                     }
 
                     bool success = false;

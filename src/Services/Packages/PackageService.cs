@@ -1,4 +1,5 @@
 using System.IO;
+using System.ServiceModel;
 using Octopus.Shared.Configuration;
 using Octopus.Shared.Contracts;
 using Octopus.Shared.Packages;
@@ -7,9 +8,10 @@ using Octopus.Shared.Util;
 namespace Octopus.Tentacle.Services.Packages
 {
     /// <summary>
-    /// Receives one package in chunks. The fields hold upload state, so each upload needs its own
-    /// instance or calls made one after another.
+    /// Receives one package in chunks. The fields hold upload state, so one instance serves every
+    /// call, and uploads are made one after another.
     /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
     public class PackageService : IPackageService
     {
         private readonly IPackageStore store;
@@ -27,6 +29,8 @@ namespace Octopus.Tentacle.Services.Packages
         {
             packageMetadata = metadata;
             expectedSize = packageMetadata.Size;
+            CloseFileStream();
+            bytesReceived = 0;
 
             if (!store.DoesPackageExist(metadata))
                 return PackageExistance.MissingOrInvalid;
@@ -50,7 +54,7 @@ namespace Octopus.Tentacle.Services.Packages
             CloseFileStream();
 
             // When too many bytes arrive, the file is closed before the exception is thrown, and
-            // the counter is left as it was.
+            // the next BeginUpload counts from zero again.
             if (bytesReceived > expectedSize)
                 throw new InvalidDataException("Error: got more bytes than expected");
 
