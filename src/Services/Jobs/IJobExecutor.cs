@@ -8,10 +8,7 @@ namespace Octopus.Tentacle.Services.Jobs
     {
         void Execute(TJob job, JobState state);
     }
-}
 
-namespace Octopus.Tentacle.Services.Jobs
-{
     /// <summary>
     /// The key under which executors are registered, by the job type they run.
     /// </summary>
