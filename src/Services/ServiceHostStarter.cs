@@ -69,9 +69,9 @@ namespace Octopus.Tentacle.Services
                 HttpGetUrl = address
             });
 
-            // Find only returns the ServiceBehaviorAttribute that WCF added on its own when the
-            // host was built; only after the Add call just above does Find return the throttling
-            // behavior, and then the audit behavior.
+            // Find only returns the ServiceBehaviorAttribute that WCF put in the description when
+            // the host was built (the service class's own, where it has one); only after the Add
+            // call just above does Find return the throttling behavior, and then the audit behavior.
             host.Description.Behaviors.Find<ServiceBehaviorAttribute>().IncludeExceptionDetailInFaults = true;
             host.Description.Behaviors.Add(new ServiceThrottlingBehavior());
             host.Description.Behaviors.Find<ServiceThrottlingBehavior>().MaxConcurrentSessions = 1000;
@@ -83,11 +83,11 @@ namespace Octopus.Tentacle.Services
             // behavior throws when the host opens, so it is left out there.
             if (Type.GetType("Mono.Runtime") == null)
             {
-            host.Description.Behaviors.Add(new ServiceSecurityAuditBehavior());
-            host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().AuditLogLocation = AuditLogLocation.Application;
-            host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().MessageAuthenticationAuditLevel = AuditLevel.Failure;
-            host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().ServiceAuthorizationAuditLevel = AuditLevel.Failure;
-            host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().SuppressAuditFailure = true;
+                host.Description.Behaviors.Add(new ServiceSecurityAuditBehavior());
+                host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().AuditLogLocation = AuditLogLocation.Application;
+                host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().MessageAuthenticationAuditLevel = AuditLevel.Failure;
+                host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().ServiceAuthorizationAuditLevel = AuditLevel.Failure;
+                host.Description.Behaviors.Find<ServiceSecurityAuditBehavior>().SuppressAuditFailure = true;
             }
 
             host.Credentials.ServiceCertificate.Certificate = tentacleConfiguration.TentacleCertificate;

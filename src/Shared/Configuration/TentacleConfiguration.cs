@@ -41,7 +41,7 @@ namespace Octopus.Shared.Configuration
 
         public IEnumerable<string> TrustedOctopusThumbprints
         {
-            get { return Setting("Tentacle.Security.TrustedOctopusThumbprints").Split(new[] {',', ';'}, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim()).ToList(); }
+            get { return Setting("Tentacle.Security.TrustedOctopusThumbprints").Split(',').Select(t => t.Trim()).ToList(); }
         }
 
         public string LogsDirectory
@@ -61,10 +61,7 @@ namespace Octopus.Shared.Configuration
 
         static string Setting(string name)
         {
-            var value = ConfigurationManager.AppSettings[name];
-            if (string.IsNullOrWhiteSpace(value))
-                throw new ConfigurationErrorsException("The setting " + name + " is missing from the configuration file.");
-            return value;
+            return ConfigurationManager.AppSettings[name];
         }
 
         static string FullPath(string name)

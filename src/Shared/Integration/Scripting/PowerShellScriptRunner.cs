@@ -67,11 +67,9 @@ namespace Octopus.Shared.Integration.Scripting
 
             using (var process = new Process {StartInfo = startInfo})
             {
-                var sync = new object();
                 DataReceivedEventHandler written = (sender, e) =>
                 {
-                    if (e.Data == null) return;
-                    lock (sync) arguments.OutputStream.Write(e.Data);
+                    if (e.Data != null) arguments.OutputStream.Write(e.Data);
                 };
                 process.OutputDataReceived += written;
                 process.ErrorDataReceived += written;
