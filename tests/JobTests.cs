@@ -6,6 +6,7 @@ using System.Threading;
 using Autofac;
 using Octopus.Server;
 using Octopus.Shared.Contracts;
+using Octopus.Tentacle.Diagnostics;
 using Octopus.Tentacle.Services.Jobs;
 using Octopus.Tentacle.Services.Jobs.Script;
 using Xunit;
@@ -102,6 +103,24 @@ namespace Agent.Tests
             var status = Server.RunJob(Server.Connect<IJobService>(agent.Url), jobs => jobs.DeployPackage(new DeploymentRequest {Package = new PackageMetadata {PackageId = "Missing", Version = "1.0.0"}}));
 
             Assert.Equal(JobQueueState.Errored, status.State);
+        }
+
+        [Fact]
+        public void OverwrittenLineIsReplacedByAShorterOne()
+        {
+            var path = Path.GetTempFileName();
+            using (var log = new TentacleLog(path))
+            {
+                log.Info("Starting");
+                log.Info("Progress 10% of the package");
+                log.OverwritePrevious().Info("Done");
+
+                var lines = log.GetLog().TrimEnd().Split('\n');
+                Assert.Equal(2, lines.Length);
+                Assert.EndsWith("Starting", lines[0].TrimEnd());
+                Assert.EndsWith("Done", lines[1].TrimEnd());
+            }
+            File.Delete(path);
         }
     }
 }

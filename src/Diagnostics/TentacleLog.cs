@@ -43,10 +43,11 @@ namespace Octopus.Tentacle.Diagnostics
         {
             lock (sync)
             {
-                // This moves back over the last line plus a two-character line ending. For
-                // example, after a 30-character line the position goes back 32 bytes. It assumes
-                // single-byte characters and that the writer has already flushed.
-                stream.Position -= mostRecentLine.Length + 2;
+                // This moves back over the bytes of the last line and its line ending, and cuts
+                // them off so that a shorter next line leaves nothing behind. It assumes that the
+                // writer has already flushed.
+                stream.Position -= writer.Encoding.GetByteCount(mostRecentLine + writer.NewLine);
+                stream.SetLength(stream.Position);
             }
             return this;
         }
