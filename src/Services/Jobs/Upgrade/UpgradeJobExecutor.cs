@@ -40,7 +40,7 @@ namespace Octopus.Tentacle.Services.Jobs.Upgrade
 
         private void RestartInteractiveService()
         {
-            var path = serviceInstaller.GetExecutable("Octopus Tentacle");
+            var path = serviceInstaller.GetExecutable(Program.ServiceName);
             // The relaunched agent is told to wait 3000 ms, which gives this process time to exit.
             Process.Start(path, "agent /wait=3000");
             Environment.Exit(0); //need to kill self, otherwise install target will block and never return control to us
