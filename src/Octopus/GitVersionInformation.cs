@@ -1,7 +1,7 @@
 namespace Octopus
 {
     /// <summary>
-    /// Values mirror the version attributes above; keep both in step when bumping.
+    /// Values mirror the version attributes in AssemblyInfo.cs; keep both in step when bumping.
     /// </summary>
     internal static class GitVersionInformation
     {
